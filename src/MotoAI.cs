@@ -462,7 +462,7 @@ public class MotoAI : MonoBehaviour
             crashTimer = 2f;
             if (rb != null)
             {
-                rb.velocity = 2 * d * transform.right + rb.velocity;
+                transform.position += 2 * d * transform.right;
                 rb.isKinematic = true;
             }
         }

@@ -271,12 +271,12 @@ public class MotoAITests
         Assert.True(ai == null);
         Assert.False(Program.controller.failPanel.activeSelf);
         Rigidbody rb = player.GetComponent<Rigidbody>();
-        float sideways = rb.velocity.x;
+        float x = player.transform.position.x;
         float z = player.transform.position.z;
         player.Hit(0, 1);
         Assert.Equal("Crash", Triggers(player)[1]);
         Assert.True(rb.isKinematic);
-        Assert.Equal(sideways + 2, rb.velocity.x, 3);
+        Assert.Equal(x + 2, player.transform.position.x, 3);
         Engine.Run(1);
         Assert.InRange(player.transform.position.z - z, 13.3f, 13.4f);
         Assert.False(player == null);
