@@ -88,7 +88,7 @@ public class MotoAI : MonoBehaviour
         // directly at speed / 1.5. For example, speed 20 gives about 13.3 units per second.
         if (rb == null || crashed)
         {
-            bike.position += bike.rotation * bike.forward * speed * Time.deltaTime / 1.5f;
+            bike.position += bike.forward * speed * Time.deltaTime / 1.5f;
             return;
         }
         var localVelocity = rb.velocity;
@@ -310,7 +310,7 @@ public class MotoAI : MonoBehaviour
                 // dp is the target's sideways offset along the bike's right axis. Within ±1 the
                 // bike rides straight. Beyond that, maxSteer grows with the offset: dp -1.5 gives
                 // 0.35, and dp -3 gives 1.1, which is clamped to 1.
-                var dp = Vector3.Dot(this.bike.rotation * this.bike.right, dir);
+                var dp = Vector3.Dot(this.bike.right, dir);
                 if (dp < -1)
                 {
                     maxSteer = 0.1f - (1 + dp) / 2; if (maxSteer > 1) maxSteer = 1;
@@ -326,7 +326,7 @@ public class MotoAI : MonoBehaviour
                     maxSteer = 1;
                     turningLeft = false; turningRight = false;
                 }
-                var dn = Vector3.Dot(this.bike.rotation * this.bike.forward, dir);
+                var dn = Vector3.Dot(this.bike.forward, dir);
                 if (dn > 0.5f)
                 {
                     nitro = true;
@@ -486,7 +486,7 @@ public class MotoAI : MonoBehaviour
             return;
         obstacles.Add(obstacle);
         var dv = obstacle.transform.position - transform.position;
-        var dt = Vector3.Dot(bike.transform.rotation * bike.transform.forward, dv);
+        var dt = Vector3.Dot(bike.transform.forward, dv);
         if (firstObstacle != null)
         {
             if (dt < firstObstDist)
@@ -517,7 +517,7 @@ public class MotoAI : MonoBehaviour
             if (obstacle == null)
                 continue;
             var dv = obstacle.transform.position - transform.position;
-            var dt = Vector3.Dot(bike.transform.rotation * bike.transform.forward, dv);
+            var dt = Vector3.Dot(bike.transform.forward, dv);
             if (dt < firstObstDist)
             {
                 firstObstacle = obstacle;
