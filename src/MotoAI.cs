@@ -91,15 +91,15 @@ public class MotoAI : MonoBehaviour
             bike.position += bike.forward * speed * Time.deltaTime / 1.5f;
             return;
         }
-        var localVelocity = rb.velocity;
+        var velocity = rb.velocity;
         // Velocity change needed to reach currentSpeed along the bike's forward axis. For example,
         // at currentSpeed 20 and a forward velocity of 18, this adds 2.
-        float forward = currentSpeed - Vector3.Dot(localVelocity, transform.forward);
+        float forward = currentSpeed - Vector3.Dot(velocity, transform.forward);
         // Target sideways speed is half the current speed times the steering value. With keys,
         // direction stays within ±maxSteer, so at speed 20 it peaks at ±10. Tilt control can push
         // it further.
         float ideal = 0.5f * currentSpeed * direction;
-        float steer = ideal - Vector3.Dot(localVelocity, transform.right);
+        float steer = ideal - Vector3.Dot(velocity, transform.right);
         rb.AddForce(steer, 0, forward, ForceMode.VelocityChange);
 
         vel = rb.velocity.magnitude;
