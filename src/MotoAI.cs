@@ -486,19 +486,19 @@ public class MotoAI : MonoBehaviour
             return;
         obstacles.Add(obstacle);
         var dv = obstacle.transform.position - transform.position;
-        var dt = Vector3.Dot(bike.transform.forward, dv);
+        var dist = Vector3.Dot(bike.transform.forward, dv);
         if (firstObstacle != null)
         {
-            if (dt < firstObstDist)
+            if (dist < firstObstDist)
             {
                 firstObstacle = obstacle;
-                firstObstDist = dt;
+                firstObstDist = dist;
             }
         }
         else
         {
             firstObstacle = obstacle;
-            firstObstDist = dt;
+            firstObstDist = dist;
         }
     }
 
@@ -517,11 +517,11 @@ public class MotoAI : MonoBehaviour
             if (obstacle == null)
                 continue;
             var dv = obstacle.transform.position - transform.position;
-            var dt = Vector3.Dot(bike.transform.forward, dv);
-            if (dt < firstObstDist)
+            var dist = Vector3.Dot(bike.transform.forward, dv);
+            if (dist < firstObstDist)
             {
                 firstObstacle = obstacle;
-                firstObstDist = dt;
+                firstObstDist = dist;
             }
         }
     }
